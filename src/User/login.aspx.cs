@@ -130,7 +130,7 @@ public partial class User_login : System.Web.UI.Page
                         {
                             function.WriteErrMsg("<li>验证码无效，请刷新验证码重新登录</li>", "/User/Login.aspx?RegID="+i_regid);
                         }
-                        if (string.Compare(this.TxtValidateCode.Text.Trim(), sCheckCode, true) != 0)
+                        if (string.Compare(Request.Form["TxtValidateCode"].Trim(), sCheckCode, true) != 0)
                         {
                             function.WriteErrMsg("<li>验证码不正确</li>", "/User/Login.aspx?RegID=" + i_regid);
                         }
@@ -298,11 +298,21 @@ public partial class User_login : System.Web.UI.Page
 
     protected void appNetease_Click1(object sender, EventArgs e)
     {
-       
+        KxOAuth2 neteaseOAuth2 = new KxOAuth2();
+        string authorizeUrl = "https://api.t.163.com/oauth2/authorize";
+        Xml.Load(Server.MapPath("/config/Suppliers.xml"));
+        XAPP = Xml.SelectSingleNode("SuppliersList/Netease");
+        string app_key = XAPP.Attributes["Key"].Value;
+        string callback = XAPP.Attributes["CallBackUrl"].Value;
+        string scope = "basic";
+        string neteaseAuthorizeUrl = neteaseOAuth2.AuthorizeCodeAuthorizeUrl(authorizeUrl, app_key, callback, scope);
+        Response.Redirect(neteaseAuthorizeUrl);
     }
 
     protected void appQQ_Click(object sender, EventArgs e)
     {
+        Xml.Load(Server.MapPath("/config/Suppliers.xml"));
+        Response.Redirect("https://graph.qq.com/oauth2.0/authorize?response_type=code&client_id=" + HttpUtility.UrlEncode(QQAPPID) + "&redirect_uri=" + HttpUtility.UrlEncode(QQCALLBACKURL));
     }
 
 
@@ -363,7 +373,7 @@ public partial class User_login : System.Web.UI.Page
     }
     private static string Authorize(string key, string secret, string CallBackUrl)
     {
-        return "";
+        return "https://api.weibo.com/oauth2/authorize?client_id=" + HttpUtility.UrlEncode(key) + "&redirect_uri=" + HttpUtility.UrlEncode(CallBackUrl) + "&response_type=code";
     }
 
 }
