@@ -15,8 +15,7 @@ run: all
 	sed -e 's|@PORT@|$(PORT)|; s|@FCGI_PORT@|$(FCGI_PORT)|; s|@ROOT@|$(abspath $(SITE))|' nginx.conf > $$conf/nginx.conf; \
 	trap 'kill $$mono $$nginx 2>/dev/null; rm -rf $$conf' EXIT INT TERM; \
 	fastcgi-mono-server4 /applications=/:$(abspath $(SITE)) /socket=tcp:127.0.0.1:$(FCGI_PORT) & mono=$$!; \
-	nginx -p $$conf -c $$conf/nginx.conf & nginx=$$!; \
-	echo "http://127.0.0.1:$(PORT)/User/Login.aspx"; wait
+	nginx -p $$conf -c $$conf/nginx.conf & nginx=$$!; wait
 
 test: all
 	bash tests/login_test.sh

@@ -33,7 +33,7 @@ namespace OAuth
                 values["oauth_token"] = token;
             if (!string.IsNullOrEmpty(verifier))
                 values["oauth_verifier"] = verifier;
-            //空格小于编码后的任何字符：先按名称、再按值排序
+            //先按名称、再按值排序
             List<string> parameters = new List<string>();
             foreach (string name in values.AllKeys)
                 parameters.Add(Uri.EscapeDataString(name) + " " + Uri.EscapeDataString(values[name]));

@@ -16,7 +16,6 @@ namespace ucApi
 
     public static class Func
     {
-        //uid：登录成功；-1：用户不存在；-2：密码错误
         public static LoginResult uc_user_login(string username, string password)
         {
             LoginResult result = new LoginResult();

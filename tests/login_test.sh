@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# 复制站点，写入测试用户与配置，make run 启动，curl 模拟浏览器
+# 复制站点，make run 启动，curl 模拟浏览器
 cd "$(dirname "$0")/.."
 tmp=$(mktemp -d); site=$tmp/site; jar=$tmp/jar; out=$tmp/out
 cp -r src "$site"
@@ -56,14 +56,17 @@ get "$base"; has "edited cookie refused" "$form"
 signin "" dave pw-dave; sed -i '/dave/d' "$site/App_Data/Users.xml"
 get "$base"; has "removed user's cookie refused" "$form"
 signin "?returnUrl=%2FUser%2FHome.aspx" alice pw-alice; signed_in "returnUrl" "/User/Home.aspx"
+signin "?returnUrl=http%3A%2F%2Fexample.com%2F" alice pw-alice; signed_in "other site's returnUrl"
 signin "?RegID=1" alice@example.com pw-alice; signed_in "e-mail"
 signin "?RegID=2" 1 pw-alice; signed_in "ID"
+signin "?RegID=2" alice pw-alice; refused "ID not a number" "您的帐号或密码错误！"
 signin "" alice wrong; refused "wrong password" "您的帐号或密码错误！"
 signin "" bob pw-bob; refused "locked" "未通过验证或被锁定"
 
 post "?RegID=0" alice pw-alice Year; has "posted: a year" "MONOAUTH=.*expires=.*$(date -u -d '+1 year' +%Y)"
 post "?RegID=1" alice@example.com pw-alice None; has "posted e-mail" "$cookie"; lacks "None: no expiry" "MONOAUTH=.*expires"
 post "?RegID=2" 1 pw-alice Day "" -d ajaxlogin=1; has "posted ajax" "location.href = 'user/Default.aspx';"
+post "?RegID=2" alice pw-alice Day; refused "posted ID not a number" "用户名或密码错误！"
 post "?RegID=0" alice wrong Day; refused "posted wrong password" "用户名或密码错误！"
 post "?RegID=0" bob pw-bob Day; refused "posted locked" "未通过验证或被锁定"
 
@@ -73,6 +76,7 @@ signin "" alice pw-alice ok; signed_in "check code"; grep -q PNG "$tmp/png"; res
 signin "" alice pw-alice 0000; refused "wrong code" "验证码不正确"
 post "?RegID=0" alice pw-alice Day ok; has "posted check code" "$cookie"
 post "?RegID=0" alice pw-alice Day 0000; refused "posted wrong code" "验证码不正确"
+post "?RegID=0" alice pw-alice Day; refused "posted, no code drawn" "验证码无效"
 setting Site.config EnableCheckCodeOfLogin false
 
 [ ! -e "$site/received" ]; result "API off sends nothing" $?

@@ -7,7 +7,7 @@ using System.IO;
 using System.Web;
 using System.Web.SessionState;
 
-//登录验证码：4 位字母数字存入 Session["ValidateCode"]，输出 PNG 图片
+//登录验证码，存入 Session["ValidateCode"]
 public class ValidateCode : IHttpHandler, IRequiresSessionState
 {
     public void ProcessRequest(HttpContext context)

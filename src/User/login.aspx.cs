@@ -125,7 +125,7 @@ public partial class User_login : System.Web.UI.Page
                     string sCheckCode;
                     if (SiteConfig.UserConfig.EnableCheckCodeOfLogin)
                     {
-                        sCheckCode = Session["ValidateCode"].ToString();
+                        sCheckCode = Convert.ToString(Session["ValidateCode"]);
                         if (string.IsNullOrEmpty(sCheckCode))
                         {
                             function.WriteErrMsg("<li>验证码无效，请刷新验证码重新登录</li>", "/User/Login.aspx?RegID="+i_regid);
@@ -148,7 +148,7 @@ public partial class User_login : System.Web.UI.Page
                     }
                     else if(i_regid == 2)
                     {
-                        mu = bll.AuthenticateID(Convert.ToInt32(userName), password);
+                        mu = bll.AuthenticateID(DataConverter.CLng(userName), password);
                     }
                     else
                     {
@@ -230,7 +230,7 @@ public partial class User_login : System.Web.UI.Page
         {
             if (SiteConfig.UserConfig.UserIDlgn)//启用id登录
             {
-                mu2 = bll.AuthenticateID(Convert.ToInt32(username), password);
+                mu2 = bll.AuthenticateID(DataConverter.CLng(username), password);
             }
         }
         else
@@ -250,11 +250,12 @@ public partial class User_login : System.Web.UI.Page
         //设置登陆COOKIE
         bll.SetLoginState(mu2, "Day");
 
-        //Url传入不为空则跳转至Url中地址
-        if (!string.IsNullOrEmpty(Request["returnUrl"]))
+        //Url传入为本站地址则跳转至Url中地址
+        string returnUrl = Server.UrlDecode(Request["returnUrl"]) ?? "";
+        if (returnUrl.StartsWith("/") && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\"))
         {
             Page.ClientScript.RegisterStartupScript(this.GetType(), "locat", "<script>sucse(1,'" + Request["returnUrl"] + "');</script>");
-            Response.Redirect(Server.UrlDecode(Request["returnUrl"]));
+            Response.Redirect(returnUrl);
         }
         else
         {
