@@ -336,32 +336,32 @@ public partial class User_login : System.Web.UI.Page
         string normalizedUrl, normalizedRequestParameters;
 
         //生成签名，签名中的点击参数如下。
-        string requestSing = op.GenerateSignature(uri, apiKey, apiKeySecret, string.Empty, string.Empty,
+        string requestSign = op.GenerateSignature(uri, apiKey, apiKeySecret, string.Empty, string.Empty,
             "GET", timeStamp, nonce, string.Empty, out normalizedUrl, out normalizedRequestParameters);
-        requestSing = HttpUtility.UrlEncode(requestSing);
+        requestSign = HttpUtility.UrlEncode(requestSign);
         //组织提交的URI
         StringBuilder tokenUri = new StringBuilder(uri.ToString());
         tokenUri.AppendFormat("?oauth_consumer_key={0}&", apiKey);
         tokenUri.AppendFormat("oauth_nonce={0}&", nonce);
-        tokenUri.AppendFormat("oauth_signature={0}&", requestSing);
+        tokenUri.AppendFormat("oauth_signature={0}&", requestSign);
         tokenUri.AppendFormat("oauth_signature_method={0}&", "HMAC-SHA1");
         tokenUri.AppendFormat("oauth_timestamp={0}&", timeStamp);
         tokenUri.AppendFormat("oauth_version={0}", "1.0");
 
-        //根据URI创建HttpWebReqeust对象
+        //根据URI创建HttpWebRequest对象
         System.Net.HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(tokenUri.ToString());
 
         //返回信息
         HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
-        StreamReader responsStream = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8);
-        string responsValues = responsStream.ReadToEnd();
-        responsStream.Close();
+        StreamReader responseStream = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8);
+        string responseValues = responseStream.ReadToEnd();
+        responseStream.Close();
         webResponse.Close();
         //切分
-        int indexStart = responsValues.IndexOf("oauth_token=");
-        int indexEnd = responsValues.IndexOf("&oauth_token_secret=");
-        Session["oauth_token"] = responsValues.Substring(indexStart + 12, indexEnd - (indexStart + 12));
-        Session["oauth_token_secret"] = responsValues.Substring(indexEnd + 20, responsValues.Length - (indexEnd + 20));
+        int indexStart = responseValues.IndexOf("oauth_token=");
+        int indexEnd = responseValues.IndexOf("&oauth_token_secret=");
+        Session["oauth_token"] = responseValues.Substring(indexStart + 12, indexEnd - (indexStart + 12));
+        Session["oauth_token_secret"] = responseValues.Substring(indexEnd + 20, responseValues.Length - (indexEnd + 20));
         Response.Redirect(AUTHORIZE + "?oauth_token=" + Session["oauth_token"] + "&oauth_callback=" + SiteConfig.SiteInfo.SiteUrl.TrimEnd('/') + "/user/AppBack.aspx?type=Sina");
 
 
