@@ -82,7 +82,7 @@ public partial class User_login : System.Web.UI.Page
 
             bool postlogin = false;
             
-            if (Request.Form["postlogin"] != null && Request.Form["postlogin"].ToString().Trim() == "True")
+            if (Request.Form["postlogin"] != null && Request.Form["postlogin"].Trim() == "True")
                 postlogin = true;
 
              
@@ -138,9 +138,9 @@ public partial class User_login : System.Web.UI.Page
                      if (Request.Form["UserName"] == null) { Response.End(); }
 		            if (Request.Form["Password"] == null) {Response.End();}
 		            if (Request.Form["DropExpiration"] == null) {Response.End();}
-                    string userName =Request.Form["UserName"].ToString().Trim();
-                    string password =Request.Form["Password"].ToString().Trim();
-                    string ExpirationTime =Request.Form["DropExpiration"].ToString().Trim();
+                    string userName =Request.Form["UserName"].Trim();
+                    string password =Request.Form["Password"].Trim();
+                    string ExpirationTime =Request.Form["DropExpiration"].Trim();
                     M_UserInfo mu = new M_UserInfo();
                     if (i_regid == 1)
                     {
@@ -211,7 +211,7 @@ public partial class User_login : System.Web.UI.Page
             if (uid > 0)
             {
                 M_UserInfo mu = bll.GetUserByName(username);
-                mu.UserPwd = EvreTix.Common.StringHelper.MD5(password);
+                mu.UserPwd = StringHelper.MD5(password);
                 bll.UpDateUser(mu);
             }
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "script", "<iframe src='/API/SynchroLogin.aspx?username=" + username + "&password=" + password + "' width='0' height='0'></iframe>");
@@ -288,7 +288,7 @@ public partial class User_login : System.Web.UI.Page
     //人人OAuth2.0登录
     protected void appRenRen_Click1(object sender, EventArgs e)
     {
-        RenrenDotSDK.RenrenApiClient ren = new RenrenDotSDK.RenrenApiClient();
+        RenrenApiClient ren = new RenrenApiClient();
 
         Xml.Load(Server.MapPath("/config/Suppliers.xml"));
         XAPP = Xml.SelectSingleNode("SuppliersList/Renren");
@@ -349,7 +349,7 @@ public partial class User_login : System.Web.UI.Page
         tokenUri.AppendFormat("oauth_version={0}", "1.0");
 
         //根据URI创建HttpWebRequest对象
-        System.Net.HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(tokenUri.ToString());
+        HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(tokenUri.ToString());
 
         //返回信息
         HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
